@@ -1,8 +1,15 @@
-# Builds the program, runs the tests, starts the program.
-build:
+# Builds the program and the driver stand-in, runs the tests, starts the program.
+DRIVER := stubs/bin/libFliteDeck.so
+export LD_LIBRARY_PATH := $(CURDIR)/stubs/bin
+
+build: $(DRIVER)
 	dotnet build src
 
-test:
+$(DRIVER): stubs/fd_driver.c
+	mkdir -p stubs/bin
+	gcc -shared -fPIC -O2 -Wall -o $@ $<
+
+test: $(DRIVER)
 	xvfb-run -a dotnet test tests
 
 run: build

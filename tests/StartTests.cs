@@ -97,5 +97,23 @@ namespace FD_Util.Tests
                 finally { form.Close(); }
             }
         }
+
+        [Fact]
+        public void Driver_start_names_the_board_and_refuses_a_second_start_until_the_first_closes()
+        {
+            Form1 first = Ui.Open();
+            try
+            {
+                Assert.Equal("Stand-in board", Ui.Get<Label>(first, "lblBoard").Text);
+                string message = Ui.CloseMessageBox(() => Ui.Call(Program, "Main"));
+                Assert.Contains("already initialized", message);
+                Assert.Single(Application.OpenForms.OfType<Form1>(), f => f.Visible);
+            }
+            finally { first.Close(); }
+
+            Form1 again = Ui.Open();
+            try { Assert.Equal("Stand-in board", Ui.Get<Label>(again, "lblBoard").Text); }
+            finally { again.Close(); }
+        }
     }
 }
