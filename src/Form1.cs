@@ -1420,6 +1420,8 @@ namespace FD_Util
         }
         private int CalculateWdtRemainderSec()
         {
+            if (bOnDevelop)
+                return TickToSecond(WdtEndTick - DateTime.Now.Ticks);
             int n;
             FDWdt_GetTimer(out n);
             return n;
@@ -2402,7 +2404,7 @@ namespace FD_Util
                 FDHdd_GetSmartInfo(hHdd, pBuff, nNum);
                 TFDSmartInfo[] aSmartInfo = new TFDSmartInfo[nNum];
                 for ( int i = 0; i < nNum; ++i )
-                    aSmartInfo[ i ] = ( TFDSmartInfo )Marshal.PtrToStructure( ( IntPtr )( ( Int32 )pBuff + i * 12 ),
+                    aSmartInfo[ i ] = ( TFDSmartInfo )Marshal.PtrToStructure( ( IntPtr )( ( Int64 )pBuff + i * 12 ),
                                                             typeof ( TFDSmartInfo ) );
                 ret = SmartInfoToStrList( aSmartInfo );
                 Marshal.FreeCoTaskMem(pBuff);

@@ -129,5 +129,25 @@ namespace FD_Util.Tests
             Assert.Equal(new[] { "SIM-DISK-120", "SIM0000002", "114473 MB" }, Ui.Row(rows[1]));
             Assert.Equal(2, rows.Length);
         }
+
+        [Fact]
+        public void Selecting_a_drive_lists_its_smart_attributes()
+        {
+            Ui.ShowPage(form, "MonitorPages", 5);
+            ListView drives = Ui.Get<ListView>(form, "listviewDrive"), smart = Ui.Get<ListView>(form, "listviewSmart");
+            Func<string> attributes = () => string.Join(";", smart.Items.Cast<ListViewItem>().Select(r => string.Join(",", Ui.Row(r))));
+
+            drives.Items[0].Selected = true;
+            Ui.Pump(0);
+            Assert.Equal("01,Raw Read Error Rate,117,6,99;05,Reallocated Sector Count,100,36,98;"
+                + "09,Power On Hours,96,0,95;C2,Temperature Celsius,40,0,52", attributes());
+            drives.Items[1].Selected = true;
+            Ui.Pump(0);
+            Assert.Equal("03,Spin Up Time,97,0,96;0C,Power Cycle Count,99,20,97;"
+                + "C5,Current Pending Sector,100,0,100;C7,UDMA CRC Error Count,200,0,199", attributes());
+
+            Ui.Call(form, "ShowSmartItem", 7u);
+            Assert.Empty(smart.Items);
+        }
     }
 }
