@@ -46,9 +46,7 @@ namespace FD_Util.Tests
         public void Main_pages_tabs_and_arrows_navigate_and_monitor_strip_scrolls()
         {
             using (Ui.Demo())
-            {
-                Form1 form = Ui.Open();
-                try
+                Ui.WithForm(form =>
                 {
                     Ui.ShowPage(form, "MainPages", 2);
                     Assert.Equal("INFORMATION", Ui.SelectedTab(form, "MainPages"));
@@ -70,18 +68,14 @@ namespace FD_Util.Tests
                     Assert.Equal("CPU/Memory Info|HDD Info|Drive S.M.A.R.T.", shown());
                     Ui.Click(Ui.Get<Label>(monitor, "btnMovePrev"));
                     Assert.Equal("Fan/Temperature|CPU/Memory Info|HDD Info", shown());
-                }
-                finally { form.Close(); }
-            }
+                });
         }
 
         [Fact]
         public void Information_page_shows_version_os_release_date_and_copyright()
         {
             using (Ui.Demo())
-            {
-                Form1 form = Ui.Open();
-                try
+                Ui.WithForm(form =>
                 {
                     Ui.ShowPage(form, "MainPages", 2);
                     Panel page = Ui.Get<Panel>(Ui.Call(Ui.Get<object>(form, "MainPages"), "get_Item", 2), "Panel");
@@ -93,9 +87,7 @@ namespace FD_Util.Tests
                     Assert.Equal(Ui.Get<string>(resources, "strReleaseDate"), lines[2]);
                     Assert.Equal(Ui.Get<string>(resources, "strViaCopyright"), lines[3]);
                     Assert.All(lines, l => Assert.False(string.IsNullOrEmpty(l)));
-                }
-                finally { form.Close(); }
-            }
+                });
         }
 
         [Fact]
@@ -111,9 +103,7 @@ namespace FD_Util.Tests
             }
             finally { first.Close(); }
 
-            Form1 again = Ui.Open();
-            try { Assert.Equal("Stand-in board", Ui.Get<Label>(again, "lblBoard").Text); }
-            finally { again.Close(); }
+            Ui.WithForm(again => Assert.Equal("Stand-in board", Ui.Get<Label>(again, "lblBoard").Text));
         }
     }
 }

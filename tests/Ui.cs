@@ -101,6 +101,13 @@ namespace FD_Util.Tests
             return form;
         }
 
+        public static void WithForm(Action<Form1> body)
+        {
+            Form1 form = Open();
+            try { body(form); }
+            finally { form.Close(); }
+        }
+
         /// <summary>Switches the program into its demo mode while in use.</summary>
         public static IDisposable Demo()
         {
