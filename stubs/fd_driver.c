@@ -340,8 +340,9 @@ int FDHdd_GetDiskInfo(uint32_t handle, TFDDiskInfo *info)
 
 int FDHdd_GetSmartAttrCount(uint32_t handle, int *count)
 {
-	*count = disk_of(handle) < 0 ? 0 : ATTR_COUNT;
-	return disk_of(handle) < 0 ? FD_E_INVALID_ARG : FD_S_OK;
+	int d = disk_of(handle);
+	*count = d < 0 ? 0 : ATTR_COUNT;
+	return d < 0 ? FD_E_INVALID_ARG : FD_S_OK;
 }
 
 int FDHdd_GetSmartInfo(uint32_t handle, TFDSmartInfo *info, int count)

@@ -20,13 +20,6 @@ namespace FD_Util.Tests
 
         static bool IsHigh(Label button) { return (bool)Ui.Call(button, "IsHigh"); }
 
-        static byte Read(string name, params byte[] args)
-        {
-            object[] a = args.Cast<object>().Concat(new object[] { (byte)0 }).ToArray();
-            Assert.Equal(Form1.FD_S_OK, Ui.Driver(name, a));
-            return (byte)a[a.Length - 1];
-        }
-
         [Fact]
         public void Gpio_submit_writes_selected_outputs_and_reads_selected_inputs()
         {
@@ -48,8 +41,8 @@ namespace FD_Util.Tests
             Ui.Click(Ui.Get<Label>(form, "lblSubmit"));
 
             Assert.True(IsHigh(ins[2]));
-            Assert.Equal(1, Read("FDGpio_Read", pin(outs[2])));
-            Assert.Equal(0, Read("FDGpio_Read", pin(outs[3])));
+            Assert.Equal(1, Ui.Read<byte>("FDGpio_Read", pin(outs[2])));
+            Assert.Equal(0, Ui.Read<byte>("FDGpio_Read", pin(outs[3])));
             Assert.False(IsHigh(ins[5]));
 
             Ui.Click(Ui.Find(form, "SELECT ALL"));
@@ -74,11 +67,11 @@ namespace FD_Util.Tests
             Assert.True(value.Enabled);
             value.Text = "A5";
             Ui.Click(submit);
-            Assert.Equal(0xA5, Read("FDSmbus_ReadByte", 0x50, 0x1C));
+            Assert.Equal(0xA5, Ui.Read<byte>("FDSmbus_ReadByte", (byte)0x50, (byte)0x1C));
 
             value.Text = "";
             Assert.Equal("Data is wrong!", Ui.CloseMessageBox(() => Ui.Click(submit)));
-            Assert.Equal(0xA5, Read("FDSmbus_ReadByte", 0x50, 0x1C));
+            Assert.Equal(0xA5, Ui.Read<byte>("FDSmbus_ReadByte", (byte)0x50, (byte)0x1C));
 
             Ui.Click(readWrite);
             Assert.False(value.Enabled);
@@ -93,7 +86,7 @@ namespace FD_Util.Tests
             Ui.Driver("FDLcdBlt_SetSwitch", (byte)1);
             Ui.Call(form, "SetLcdStatus", true);
             Assert.Equal(5, form.BltBrightness);
-            Assert.Equal(127, Read("FDLcdBlt_GetBrightness"));
+            Assert.Equal(127, Ui.Read<byte>("FDLcdBlt_GetBrightness"));
 
             Ui.ShowPage(form, "HwControlPages", 2);
             Assert.False(Ui.Get<Label>(form, "lblSubmit").Visible);
@@ -101,16 +94,16 @@ namespace FD_Util.Tests
             for (int i = 0; i < 7; ++i)
                 Ui.Click(buttons[1]);
             Assert.Equal(10, form.BltBrightness);
-            Assert.Equal(255, Read("FDLcdBlt_GetBrightness"));
+            Assert.Equal(255, Ui.Read<byte>("FDLcdBlt_GetBrightness"));
             for (int i = 0; i < 12; ++i)
                 Ui.Click(buttons[0]);
             Assert.Equal(0, form.BltBrightness);
-            Assert.Equal(0, Read("FDLcdBlt_GetBrightness"));
+            Assert.Equal(0, Ui.Read<byte>("FDLcdBlt_GetBrightness"));
 
             Ui.Click(buttons[2]);
-            Assert.Equal(0, Read("FDLcdBlt_GetSwitch"));
+            Assert.Equal(0, Ui.Read<byte>("FDLcdBlt_GetSwitch"));
             Ui.Click(buttons[2]);
-            Assert.Equal(1, Read("FDLcdBlt_GetSwitch"));
+            Assert.Equal(1, Ui.Read<byte>("FDLcdBlt_GetSwitch"));
         }
 
         [Fact]

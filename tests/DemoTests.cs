@@ -50,11 +50,7 @@ namespace FD_Util.Tests
                 Ui.Call(output, "SetHigh");
             Ui.Click(submit);
             foreach (byte pin in stubOutputs)
-            {
-                var level = new object[] { pin, (byte)0 };
-                Ui.Driver("FDGpio_Read", level);
-                Assert.Equal((byte)0, level[1]);
-            }
+                Assert.Equal(0, Ui.Read<byte>("FDGpio_Read", pin));
 
             Ui.ShowPage(form, "HwControlPages", 1);
             Ui.Get<TextBox>(form, "edtSmbusAddr").Text = "50";

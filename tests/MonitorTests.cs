@@ -20,13 +20,6 @@ namespace FD_Util.Tests
             return Ui.Texts(boxes).Select(t => t.Trim().TrimEnd('\0')).ToArray();
         }
 
-        static int DriverTimer()
-        {
-            var args = new object[] { 0 };
-            Ui.Driver("FDWdt_GetTimer", args);
-            return (int)args[0];
-        }
-
         [Fact]
         public void Watchdog_counts_down_with_lamp_refreshes_stops_and_refuses_out_of_range_timeouts()
         {
@@ -49,12 +42,12 @@ namespace FD_Util.Tests
 
             Ui.Click(Ui.Get<Label>(form, "lblRefresh"));
             Assert.Equal("3", shown.Text);
-            Assert.True(DriverTimer() >= 2);
+            Assert.True(Ui.Read<int>("FDWdt_GetTimer") >= 2);
 
             Ui.Click(Ui.Get<Label>(form, "lblWdtStop"));
-            int held = DriverTimer();
+            int held = Ui.Read<int>("FDWdt_GetTimer");
             Ui.Pump(1100);
-            Assert.Equal(held, DriverTimer());
+            Assert.Equal(held, Ui.Read<int>("FDWdt_GetTimer"));
             Assert.True(start.Visible && seconds.Enabled);
         }
 

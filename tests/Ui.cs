@@ -38,6 +38,14 @@ namespace FD_Util.Tests
             return (int)typeof(Form1).GetMethod(name, Any).Invoke(null, args);
         }
 
+        /// <summary>Calls a driver import whose last argument is an out value, and returns that value.</summary>
+        public static T Read<T>(string name, params object[] args)
+        {
+            object[] all = args.Concat(new object[] { default(T) }).ToArray();
+            Assert.Equal(Form1.FD_S_OK, Driver(name, all));
+            return (T)all[all.Length - 1];
+        }
+
         public static void Click(Control c)
         {
             Call(c, "OnClick", EventArgs.Empty);
