@@ -74,7 +74,9 @@ namespace FD_Util
 				// Normal fills with the end colour alone; any other mode draws a vertical gradient
 				// from start to end colour.
 				if( mDrawMode == TabDrawMode.Normal) {
-					g.FillPath(new SolidBrush(mEndColor), path);
+					SolidBrush br = new SolidBrush(mEndColor);
+					g.FillPath(br, path);
+					br.Dispose();
 				} else {
 					LinearGradientBrush br = new LinearGradientBrush(rc, mStartColor, mEndColor, LinearGradientMode.Vertical);
 					g.FillPath(br, path);
@@ -459,6 +461,7 @@ namespace FD_Util
 
 			Brush br = new SolidBrush(FD_Color.FaceBlueColor);
 			e.Graphics.FillPolygon( br, pts);
+			br.Dispose();
 
 			// The outer outline is pushed out about one pixel from the filled triangle and drawn 2
 			// pixels wide, then the 1-pixel dark edge is drawn over the fill.
@@ -474,7 +477,7 @@ namespace FD_Util
 				pts2[2].Offset(1,1);
 			}
 
-			Pen p = new Pen((Brush) new SolidBrush(Color.Blue));
+			Pen p = new Pen(Color.Blue);
 			p.Width = 2;
 			p.Color = Color.FromArgb(121,176,239);
 			g.SmoothingMode = SmoothingMode.AntiAlias;

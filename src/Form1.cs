@@ -2120,7 +2120,7 @@ namespace FD_Util
                     aInfo[i] = new TFDHddInfo(0);
                     UInt32 total = (uint)(rnd.Next(20) * 10000);
                     aInfo[i].TotalSpace = total;
-                    aInfo[i].AvailableSpace = (uint)(total - rnd.Next(120) * 500);
+                    aInfo[i].AvailableSpace = (uint)Math.Max(0, total - rnd.Next(120) * 500);
                     aInfo[i].FileSystem = fs[i];
                     for (int j = 0; j < nName[i].Length; j++)
                         aInfo[i]._Name[j] = nName[i][j];
