@@ -217,7 +217,7 @@ namespace FD_Util
             IntPtr pBuff = Marshal.AllocCoTaskMem(arySize);
             for (int i = 0; i < arySmartInfo.Length; i++)
             {
-                int addr = (int)pBuff + i * nAttrCount;
+                long addr = (long)pBuff + i * nAttrCount;
                 arySmartInfo[i] = (TFDSmartInfo)Marshal.PtrToStructure((IntPtr)addr, typeof(TFDSmartInfo));
             }
         }
