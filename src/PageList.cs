@@ -19,7 +19,7 @@ namespace FD_Util
 		public TabLabel()
 		{
 			AutoSize = false;
-			TextAlign = ContentAlignment.MiddleCenter;;
+			TextAlign = ContentAlignment.MiddleCenter;
 		}
 
 		// 레이블 배경 색상
