@@ -510,14 +510,14 @@ namespace FD_Util
         void SetAllPanelInfo()
         {
             // lblSubmit starts with GPIO support because the GPIO tab is the one selected first.
-            lblSubmit.Enabled = HwControlPages[0].Panel.Enabled = bSupportGpio;
-            HwControlPages[1].Panel.Enabled = bSupportSmbus;
+            lblSubmit.Enabled = HwControlPages[eHwIndexGpio].Panel.Enabled = bSupportGpio;
+            HwControlPages[eHwIndexSmbus].Panel.Enabled = bSupportSmbus;
             SetLcdStatus(bSupportLcd);
 
             // Tabs 1 and 2 (voltage and fan/temperature) both depend on hardware-monitor support.
-            MonitorPages[0].Panel.Enabled = bSupportWdt;
-            MonitorPages[1].Panel.Enabled = bSupportHwm;
-            MonitorPages[2].Panel.Enabled = bSupportHwm;
+            MonitorPages[eMoniIndexWdt].Panel.Enabled = bSupportWdt;
+            MonitorPages[eMoniIndexVolt].Panel.Enabled = bSupportHwm;
+            MonitorPages[eMoniIndexFanTemp].Panel.Enabled = bSupportHwm;
         }
 
         void lblSubmit_MouseDown(object sender, MouseEventArgs e)
@@ -607,10 +607,10 @@ namespace FD_Util
             // Submit button is hidden.
             switch (HwControlPages.SelectedIndex())
             {
-                case 0:
+                case eHwIndexGpio:
                     DoGpioFunc();
                     break;
-                case 1:
+                case eHwIndexSmbus:
                     DoSmbusFunc();
                     break;
             }
@@ -655,11 +655,11 @@ namespace FD_Util
                 aPanel.Size = panelSize;
                 aPanel.BackColor = FD_Color.FaceBlueColor;
             }
-            InitGpioPanel(HwControlPages[0].Panel);
-            InitSmbusPanel(HwControlPages[1].Panel);
-            InitLcdPanel(HwControlPages[2].Panel);
+            InitGpioPanel(HwControlPages[eHwIndexGpio].Panel);
+            InitSmbusPanel(HwControlPages[eHwIndexSmbus].Panel);
+            InitLcdPanel(HwControlPages[eHwIndexLcd].Panel);
 
-            HwControlPages.ChangePage(HwControlPages[0].Label);
+            HwControlPages.ChangePage(HwControlPages[eHwIndexGpio].Label);
         }
 
         private void TabHwControl_Click(object sender, EventArgs e)
@@ -671,7 +671,7 @@ namespace FD_Util
 
             // Submit is hidden on the LCD tab, and for the other tabs it follows the enabled state
             // of that tab's panel.
-            lblSubmit.Visible = !(2 == nIndex);
+            lblSubmit.Visible = !(eHwIndexLcd == nIndex);
             lblSubmit.Enabled = (HwControlPages[nIndex].Panel.Enabled);
             HwControlPages.ChangePage(sender);
         }
@@ -860,7 +860,7 @@ namespace FD_Util
                 // = 76 on the hardware.
                 AssignBrightness( ( By + WdtMaxSec/MaxBltBrightness -1  ) * MaxBltBrightness / WdtMaxSec );
             }
-            HwControlPages[2].Panel.Enabled = b;
+            HwControlPages[eHwIndexLcd].Panel.Enabled = b;
         }
 
         void Edit_KeyPress(object sender, KeyPressEventArgs e)
@@ -1166,7 +1166,7 @@ namespace FD_Util
 
             // Buttons are created from the counts first, and the pin ids are assigned afterwards,
             // so each button index maps to the matching entry of the pin list.
-            SetGpCount(HwControlPages[0].Panel, info.nGPINum, info.nGPONum);
+            SetGpCount(HwControlPages[eHwIndexGpio].Panel, info.nGPINum, info.nGPONum);
             for (int i = 0; i < info.nGPINum; ++i)
                 btnGpIn[i].PinId = info.auGPIList[i];
             for (int i = 0; i < info.nGPONum; ++i)
@@ -1828,16 +1828,16 @@ namespace FD_Util
                 // specList[5] = 11.5 plus a random 0..1, and row 1 uses specList[6] = -12.5 plus
                 // 0..1.
                 double[] specList = new double[7] { 0, 2.3, 2.3, 2.3, 4.5, 11.5, -12.5 };
-                for (int i = 0; i < 7; ++i)
+                for (int i = 0; i < FD_Volt.Max; ++i)
                 {
                     int j = voltageOrder[i];
                     aDoubleList[j] = specList[j] + rnd.NextDouble();
-                    ShowVoltage(i, 0, aDoubleList[j]);
+                    ShowVoltage(i, FD_S_OK, aDoubleList[j]);
                 }
                 return;
             }
             int nErr;
-            for (int i = 0; i < 7; ++i)
+            for (int i = 0; i < FD_Volt.Max; ++i)
             {
                 int j = voltageOrder[i];
                 // Each reading is shown right away with its own error code, so one unsupported
@@ -1910,13 +1910,13 @@ namespace FD_Util
             {
                 Random rnd = new Random((int)DateTime.Now.Ticks);
                 d_nFanSpeed = (uint)(4523 + rnd.Next(456));
-                ShowFanTemperature(0, 0, d_nFanSpeed);
+                ShowFanTemperature(0, FD_S_OK, d_nFanSpeed);
                 nFanSpeed = (uint)(2123 + rnd.Next(456));
-                ShowFanTemperature(1, 0, nFanSpeed);
+                ShowFanTemperature(1, FD_S_OK, nFanSpeed);
                 d_nTemperature = 57 + 10 * rnd.NextDouble();
-                ShowFanTemperature(2, 0, d_nTemperature);
+                ShowFanTemperature(2, FD_S_OK, d_nTemperature);
                 nTemperature = 37 + 5 * rnd.NextDouble();
-                ShowFanTemperature(3, 0, nTemperature);
+                ShowFanTemperature(3, FD_S_OK, nTemperature);
                 return;
             }
             int nErr = FDHwmCpu_GetFanSpeed(out d_nFanSpeed);
@@ -2111,7 +2111,7 @@ namespace FD_Util
                 nCount = 2;
                 aInfo = new TFDHddInfo[nCount];
                 Random rnd = new Random( (int)DateTime.Now.Ticks );
-                int[] fs = { 2, 1 };
+                int[] fs = { FD_FileSystem.FAT32, FD_FileSystem.FAT };
                 byte [][]nName = new byte[nCount][];
                 nName[0] = new byte [] { 67, 58, 32, 83, 121, 115, 0 };
                 nName[1] = new byte [] { 68, 58, 32, 68, 65, 84, 65, 0 };
