@@ -858,7 +858,7 @@ namespace FD_Util
                 // example, 0x37 = 55 gives (55 + 24) * 10 / 255 = 3, 255 gives 10, and 0 gives 0.
                 // AssignBrightness then writes the rounded level back, so 55 becomes 3 * 255 / 10
                 // = 76 on the hardware.
-                AssignBrightness( ( By + WdtMaxSec/MaxBltBrightness -1  ) * MaxBltBrightness / WdtMaxSec );
+                AssignBrightness( ( By + 255/MaxBltBrightness -1  ) * MaxBltBrightness / 255 );
             }
             HwControlPages[eHwIndexLcd].Panel.Enabled = b;
         }
@@ -935,7 +935,7 @@ namespace FD_Util
             aLabel.Image = Properties.Resources.icon_R;
             aLabel.Click += new EventHandler(SpiRw_Click);
             aLabel.DoubleClick += new EventHandler(SpiRw_Click);
-            aLabel.Location = new Point(163, WdtMaxSec);
+            aLabel.Location = new Point(163, 255);
             aLabel.Size = new Size(237, 93);
             aPanel.Controls.Add(aLabel);
 
@@ -1029,7 +1029,7 @@ namespace FD_Util
             aLabel.Image = Properties.Resources.icon_R;
             aLabel.Click += new EventHandler(SmbusRw_Click);
             aLabel.DoubleClick += new EventHandler(SmbusRw_Click);
-            aLabel.Location = new Point(163, WdtMaxSec);
+            aLabel.Location = new Point(163, 255);
             aLabel.Size = new Size(237, 93);
             aPanel.Controls.Add(aLabel);
 
@@ -1187,7 +1187,7 @@ namespace FD_Util
             aLabel.DoubleClick += new EventHandler(gpioSelAll_Click);
             aLabel.Location = location;
             aLabel.Size = size;
-            aLabel.ForeColor = Color.FromArgb(0, 102, WdtMaxSec);
+            aLabel.ForeColor = Color.FromArgb(0, 102, 255);
             aLabel.Text = "SELECT ALL";
             aLabel.TextAlign = ContentAlignment.MiddleCenter;
             aPanel.Controls.Add(aLabel);
@@ -1202,7 +1202,7 @@ namespace FD_Util
             location.X += 286;
             aLabel.Location = location;
             aLabel.Size = size;
-            aLabel.ForeColor = Color.FromArgb(0, 102, WdtMaxSec);
+            aLabel.ForeColor = Color.FromArgb(0, 102, 255);
             aLabel.Text = "CANCEL ALL SELECT";
             aLabel.TextAlign = ContentAlignment.MiddleCenter;
             aPanel.Controls.Add(aLabel);
