@@ -258,8 +258,8 @@ namespace FD_Util
 
             // The presence of this file in the working directory switches the whole program into
             // demo mode. All driver calls are then skipped and readings are generated at random.
-            FileInfo versionFixFile = new FileInfo("viadevelop.xyz");
-            bOnDevelop = versionFixFile.Exists;
+            FileInfo developFile = new FileInfo("viadevelop.xyz");
+            bOnDevelop = developFile.Exists;
             // Receives the board name from FD_Initialize. 1024 characters is the capacity offered
             // to the driver.
             StringBuilder strBoardName = new StringBuilder(1024);
@@ -851,14 +851,14 @@ namespace FD_Util
                 SetLcdPower(0 != bState);
 	
                 // Starting value used only in demo mode, where the driver is not read.
-                byte By = 0x37;
+                byte byBrightness = 0x37;
                 if ( !bOnDevelop )
-                    FDLcdBlt_GetBrightness(out By);
+                    FDLcdBlt_GetBrightness(out byBrightness);
                 // Maps the driver's 0-255 brightness to the 0-10 bar, rounding up by about 24. For
                 // example, 0x37 = 55 gives (55 + 24) * 10 / 255 = 3, 255 gives 10, and 0 gives 0.
                 // AssignBrightness then writes the rounded level back, so 55 becomes 3 * 255 / 10
                 // = 76 on the hardware.
-                AssignBrightness( ( By + 255/MaxBltBrightness -1  ) * MaxBltBrightness / 255 );
+                AssignBrightness( ( byBrightness + 255/MaxBltBrightness -1  ) * MaxBltBrightness / 255 );
             }
             HwControlPages[eHwIndexLcd].Panel.Enabled = b;
         }
@@ -1088,7 +1088,7 @@ namespace FD_Util
         /// <summary>
         /// ref lets the caller's array field itself be set to null after the buttons are disposed.
         /// </summary>
-        void GpButtonDispse(ref CGpioButton[] pBtn)
+        void GpButtonDispose(ref CGpioButton[] pBtn)
         {
             if (pBtn == null)
                 return;
@@ -1108,7 +1108,7 @@ namespace FD_Util
             // Old buttons are disposed before the arrays are replaced, so calling this again does
             // not leave stale controls on the panel.
             if (btnGpIn != null)
-                GpButtonDispse(ref btnGpIn);
+                GpButtonDispose(ref btnGpIn);
             btnGpIn = new CGpioButton[nGpInCount];
             for (int i = 0; i < nGpInCount; ++i)
             {
@@ -1127,7 +1127,7 @@ namespace FD_Util
 
             offsetY = 185;
             if (btnGpOut != null)
-                GpButtonDispse(ref btnGpOut);
+                GpButtonDispose(ref btnGpOut);
             btnGpOut = new CGpioButton[nGpOutCount];
             for (int i = 0; i < nGpOutCount; ++i)
             {
@@ -1904,29 +1904,29 @@ namespace FD_Util
 
         private void SetFanTempInfo()
         {
-            uint d_nFanSpeed = 0; uint nFanSpeed = 0;
-            double d_nTemperature = 0; double nTemperature = 0;
+            uint cpuFanSpeed = 0; uint systemFanSpeed = 0;
+            double cpuTemperature = 0; double systemTemperature = 0;
             if ( bOnDevelop )
             {
                 Random rnd = new Random((int)DateTime.Now.Ticks);
-                d_nFanSpeed = (uint)(4523 + rnd.Next(456));
-                ShowFanTemperature(0, FD_S_OK, d_nFanSpeed);
-                nFanSpeed = (uint)(2123 + rnd.Next(456));
-                ShowFanTemperature(1, FD_S_OK, nFanSpeed);
-                d_nTemperature = 57 + 10 * rnd.NextDouble();
-                ShowFanTemperature(2, FD_S_OK, d_nTemperature);
-                nTemperature = 37 + 5 * rnd.NextDouble();
-                ShowFanTemperature(3, FD_S_OK, nTemperature);
+                cpuFanSpeed = (uint)(4523 + rnd.Next(456));
+                ShowFanTemperature(0, FD_S_OK, cpuFanSpeed);
+                systemFanSpeed = (uint)(2123 + rnd.Next(456));
+                ShowFanTemperature(1, FD_S_OK, systemFanSpeed);
+                cpuTemperature = 57 + 10 * rnd.NextDouble();
+                ShowFanTemperature(2, FD_S_OK, cpuTemperature);
+                systemTemperature = 37 + 5 * rnd.NextDouble();
+                ShowFanTemperature(3, FD_S_OK, systemTemperature);
                 return;
             }
-            int nErr = FDHwmCpu_GetFanSpeed(out d_nFanSpeed);
-            ShowFanTemperature(0, nErr, d_nFanSpeed);
-            nErr = FDHwmSystem_GetFanSpeed(out nFanSpeed);
-            ShowFanTemperature(1, nErr, nFanSpeed);
-            nErr = FDHwmCpu_GetTemperature(out d_nTemperature);
-            ShowFanTemperature(2, nErr, d_nTemperature);
-            nErr = FDHwmSystem_GetTemperature(out nTemperature);
-            ShowFanTemperature(3, nErr, nTemperature);
+            int nErr = FDHwmCpu_GetFanSpeed(out cpuFanSpeed);
+            ShowFanTemperature(0, nErr, cpuFanSpeed);
+            nErr = FDHwmSystem_GetFanSpeed(out systemFanSpeed);
+            ShowFanTemperature(1, nErr, systemFanSpeed);
+            nErr = FDHwmCpu_GetTemperature(out cpuTemperature);
+            ShowFanTemperature(2, nErr, cpuTemperature);
+            nErr = FDHwmSystem_GetTemperature(out systemTemperature);
+            ShowFanTemperature(3, nErr, systemTemperature);
         }
 
         private String[] strCpuTitle;
@@ -2042,12 +2042,12 @@ namespace FD_Util
             if ( bOnDevelop )
             {
                 Random rnd = new Random((int)DateTime.Now.Ticks);
-                byte[] sa1 = new byte[] { 86, 73, 65, 32, 67, 55, 45, 68, 0 };
-                byte[] sa2 = new byte[] { 110, 97, 110, 111, 66, 71, 65, 50, 0 };
-                for (int i = 0; i < sa1.Length; i++)
-                    cpuInfo._Name[i] = sa1[i];
-                for (int i = 0; i < sa2.Length; i++)
-                    cpuInfo._Package[i] = sa2[i];
+                byte[] demoName = new byte[] { 86, 73, 65, 32, 67, 55, 45, 68, 0 };
+                byte[] demoPackage = new byte[] { 110, 97, 110, 111, 66, 71, 65, 50, 0 };
+                for (int i = 0; i < demoName.Length; i++)
+                    cpuInfo._Name[i] = demoName[i];
+                for (int i = 0; i < demoPackage.Length; i++)
+                    cpuInfo._Package[i] = demoPackage[i];
                 cpuInfo.Speed = 1500;
                 cpuInfo.Model = 13;
                 cpuInfo.Family = 6;
@@ -2112,9 +2112,9 @@ namespace FD_Util
                 aInfo = new TFDHddInfo[nCount];
                 Random rnd = new Random( (int)DateTime.Now.Ticks );
                 int[] fs = { FD_FileSystem.FAT32, FD_FileSystem.FAT };
-                byte [][]nName = new byte[nCount][];
-                nName[0] = new byte [] { 67, 58, 32, 83, 121, 115, 0 };
-                nName[1] = new byte [] { 68, 58, 32, 68, 65, 84, 65, 0 };
+                byte [][]demoNames = new byte[nCount][];
+                demoNames[0] = new byte [] { 67, 58, 32, 83, 121, 115, 0 };
+                demoNames[1] = new byte [] { 68, 58, 32, 68, 65, 84, 65, 0 };
                 for (int i = 0; i < aInfo.Length; ++i)
                 {
                     aInfo[i] = new TFDHddInfo(0);
@@ -2122,8 +2122,8 @@ namespace FD_Util
                     aInfo[i].TotalSpace = total;
                     aInfo[i].AvailableSpace = (uint)Math.Max(0, total - rnd.Next(120) * 500);
                     aInfo[i].FileSystem = fs[i];
-                    for (int j = 0; j < nName[i].Length; j++)
-                        aInfo[i]._Name[j] = nName[i][j];
+                    for (int j = 0; j < demoNames[i].Length; j++)
+                        aInfo[i]._Name[j] = demoNames[i][j];
                 }
             }
             else
