@@ -95,17 +95,14 @@ namespace FD_Util {
 		}
 
 		public CGpioButton() {
-			Size sz = new Size( 60, 60);
+			Size = new Size( 60, 60 );
+			BackColor = Color.Transparent;
+			Image = FD_Util.Properties.Resources.button_d;
 
-			Label o = this;
-			o.Size = new Size( 60, 60 );
-			o.BackColor = Color.Transparent;
-			o.Image = FD_Util.Properties.Resources.button_d;
-
-			o.MouseDown += new MouseEventHandler(this.Full_MouseDown);
-			o.MouseMove += new MouseEventHandler(this.Full_MouseMove);
-			o.Click += new System.EventHandler(this.Full_Click);
-			o.DoubleClick += new System.EventHandler(this.Full_Click);
+			MouseDown += new MouseEventHandler(this.Full_MouseDown);
+			MouseMove += new MouseEventHandler(this.Full_MouseMove);
+			Click += new System.EventHandler(this.Full_Click);
+			DoubleClick += new System.EventHandler(this.Full_Click);
 		}
 
 		public bool IsGpOut() {

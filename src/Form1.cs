@@ -467,7 +467,6 @@ namespace FD_Util
 
         private void InitMainPanel()
         {
-            Control aForm = this;
             Point tabLocation = new Point(1, 225);
             Size tabSize = new Size(149, 40);
             Point panelLocation = new Point(160, 80);
@@ -475,7 +474,7 @@ namespace FD_Util
 
             string[] strTitle = new string[3] { "CONTROL", "MONITOR", "INFORMATION" };
 
-            MainPages = new PageList(3, aForm);
+            MainPages = new PageList(3, this);
             MainPages.PageDirection = PageList.PageStyle.UserDefine;
             for (int i = 0; i < 3; ++i)
             {
@@ -573,7 +572,7 @@ namespace FD_Util
                 byte ByteAddr = Convert.ToByte(edtSmbusAddr.Text, 16);
                 byte ByteOffset = Convert.ToByte(edtSmbusOffset.Text, 16);
                 // In demo mode a read has no driver to fill this, so 0x80 is what gets displayed.
-                byte ByteData = (byte)0x80;
+                byte ByteData = 0x80;
                 // mSmbusRw true means write. The value box is enabled only in that mode, as set by
                 // SmbusRw_Click.
                 if (mSmbusRw)
@@ -672,7 +671,7 @@ namespace FD_Util
             // Submit is hidden on the LCD tab, and for the other tabs it follows the enabled state
             // of that tab's panel.
             lblSubmit.Visible = !(eHwIndexLcd == nIndex);
-            lblSubmit.Enabled = (HwControlPages[nIndex].Panel.Enabled);
+            lblSubmit.Enabled = HwControlPages[nIndex].Panel.Enabled;
             HwControlPages.ChangePage(sender);
         }
 
@@ -1271,8 +1270,7 @@ namespace FD_Util
                 TabLabel tabLabel = MonitorPages[i].Label;
                 tabLabel.Location = tabLocation;
                 tabLocation.X += aWidthList[i] + 5;
-                Size tabSize = new Size(aWidthList[i], 32);
-                tabLabel.Size = tabSize;
+                tabLabel.Size = new Size(aWidthList[i], 32);
                 tabLabel.AutoSize = false;
                 tabLabel.Text = strTitle[i];
                 tabLabel.TextAlign = ContentAlignment.MiddleCenter;
@@ -2036,8 +2034,7 @@ namespace FD_Util
         void SetCpuMemInfo()
         {
             TFDCpuInfo cpuInfo = new TFDCpuInfo(0);
-            TFDMemInfo aMemInfo;
-            aMemInfo = new TFDMemInfo();
+            TFDMemInfo aMemInfo = new TFDMemInfo();
 
             if ( bOnDevelop )
             {
@@ -2459,10 +2456,9 @@ namespace FD_Util
         {
             if (e.IsSelected)
             {
-                int n = e.ItemIndex;
                 // The row index in the drive list is used as the disk id. This holds because
                 // SetSmartInfo adds rows in disk-id order, starting at 0.
-                ShowSmartItem((uint)n);
+                ShowSmartItem((uint)e.ItemIndex);
             }
         }
 

@@ -441,7 +441,6 @@ namespace FD_Util
 		// ◀▶ 버튼 화살표 그리기
 		void BtnArrow_Paint(object sender, PaintEventArgs e)
 		{
-			Control c = (Control) sender;
 			Graphics g = e.Graphics;
 			Point[] pts;
 
